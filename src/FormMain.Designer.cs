@@ -14,6 +14,7 @@ namespace GADTUpdate
         private Panel panel1;
         private Label lblVersion;
         private Label lblProgress;
+        private Button btnCancel;
 
         protected override void Dispose(bool disposing)
         {
@@ -36,6 +37,7 @@ namespace GADTUpdate
             panel1 = new Panel();
             lblVersion = new Label();
             lblProgress = new Label();
+            btnCancel = new Button();
             ((System.ComponentModel.ISupportInitialize)pictureBoxLogo).BeginInit();
             SuspendLayout();
             // 
@@ -110,12 +112,23 @@ namespace GADTUpdate
             lblProgress.TabIndex = 6;
             lblProgress.TextAlign = ContentAlignment.MiddleCenter;
             // 
+            // btnCancel
+            // 
+            btnCancel.Location = new Point(32, 212);
+            btnCancel.Name = "btnCancel";
+            btnCancel.Size = new Size(75, 25);
+            btnCancel.TabIndex = 7;
+            btnCancel.Text = "Hủy";
+            btnCancel.UseVisualStyleBackColor = true;
+            btnCancel.Click += btnCancel_Click;
+            // 
             // FormMain
             // 
             AutoScaleDimensions = new SizeF(96F, 96F);
             AutoScaleMode = AutoScaleMode.Dpi;
             BackColor = Color.White;
             ClientSize = new Size(500, 243);
+            Controls.Add(btnCancel);
             Controls.Add(lblProgress);
             Controls.Add(lblVersion);
             Controls.Add(panel1);

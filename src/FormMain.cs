@@ -62,6 +62,10 @@ namespace GADTUpdate
                 KillGadtViewer();
                 await Task.Run(() => CreateBackup());
                 await DownloadUpdateAsync();
+                if (_expectedHash != null && !await Task.Run(() => VerifyFileChecksum(_zipPath, _expectedHash)))
+                {
+                    throw new InvalidDataException("File cập nhật không toàn vẹn, đã dừng cập nhật.");
+                }
 
                 UpdateStatus("Đã tải bản cập nhật thành công...");
                 await Task.Delay(1000);
@@ -77,6 +81,10 @@ namespace GADTUpdate
             }
             catch (Exception ex)
             {
+                if (!_updateSuccess)
+                {
+                    RollbackUpdate();
+                }
                 UpdateStatus($"Lỗi: {ex.Message}", true);
                 LogError(ex);
                 await Task.Delay(10000);
