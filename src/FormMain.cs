@@ -83,7 +83,7 @@ namespace GADTUpdate
             {
                 if (!_updateSuccess)
                 {
-                    RollbackUpdate();
+                    await Task.Run(() => RollbackUpdate());
                 }
                 UpdateStatus($"Lỗi: {ex.Message}", true);
                 LogError(ex);
