@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -20,6 +21,7 @@ namespace GADTUpdate
         private readonly string _backupDir;
         private readonly string _expectedHash;
         private bool _updateSuccess = false;
+        private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
 
         private string _logFilePath;
         private readonly string _version;
@@ -87,7 +89,7 @@ namespace GADTUpdate
                 }
                 UpdateStatus($"Lỗi: {ex.Message}", true);
                 LogError(ex);
-                await Task.Delay(10000);
+                await Task.WhenAny(Task.Delay(10000, _cancellation.Token));
                 Application.Exit();
             }
 
@@ -130,14 +132,25 @@ namespace GADTUpdate
                 }
             }
 
-            // Remove data folder if exists (always rebuild data from update)
+            // Back up, then remove data folder if exists (always rebuild data from update)
             var dataFolder = Path.Combine(_currentDir, "data");
             if (Directory.Exists(dataFolder))
             {
+                CopyFolder(dataFolder, Path.Combine(_backupDir, "data"));
                 Directory.Delete(dataFolder, true);
             }
         }
 
+
+        private void CopyFolder(string sourceDir, string destDir)
+        {
+            foreach (var file in Directory.GetFiles(sourceDir, "*", SearchOption.AllDirectories))
+            {
+                var destFile = Path.Combine(destDir, file.Substring(sourceDir.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(destFile));
+                File.Copy(file, destFile, true);
+            }
+        }
 
         private bool ShouldBackupFile(string filePath)
         {
@@ -149,6 +162,7 @@ namespace GADTUpdate
         private async Task DownloadUpdateAsync()
         {
             UpdateStatus("Đang tải bản cập nhật...");
+            _cancellation.Token.ThrowIfCancellationRequested();
 
             using (var client = new WebClient())
             {
@@ -161,7 +175,10 @@ namespace GADTUpdate
                     }));
                 };
 
-                await client.DownloadFileTaskAsync(new Uri(_downloadUrl), _zipPath);
+                using (_cancellation.Token.Register(client.CancelAsync))
+                {
+                    await client.DownloadFileTaskAsync(new Uri(_downloadUrl), _zipPath);
+                }
             }
         }
         private bool VerifyFileChecksum(string filePath, string expectedHash)
@@ -183,6 +200,7 @@ namespace GADTUpdate
             {
                 foreach (var entry in archive.Entries)
                 {
+                    _cancellation.Token.ThrowIfCancellationRequested();
                     var destPath = Path.Combine(_currentDir, entry.FullName);
 
                     if (string.IsNullOrEmpty(entry.Name))
@@ -222,6 +240,12 @@ namespace GADTUpdate
             {
                 var destFile = Path.Combine(_currentDir, Path.GetFileName(file));
                 File.Copy(file, destFile, true);
+            }
+
+            var backupData = Path.Combine(_backupDir, "data");
+            if (Directory.Exists(backupData))
+            {
+                CopyFolder(backupData, Path.Combine(_currentDir, "data"));
             }
         }
 
@@ -287,7 +311,12 @@ namespace GADTUpdate
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            Application.Exit();
+            // During the update, stop it: its catch puts the backup back and exits
+            _cancellation.Cancel();
+            if (_updateSuccess)
+            {
+                Application.Exit();
+            }
         }
 
         private bool HasWritePermission(string folderPath)

@@ -26,6 +26,8 @@ namespace GADTUpdate.Tests
         {
             _install = Directory.CreateDirectory(Path.Combine(_dir, "install")).FullName;
             File.WriteAllText(Path.Combine(_install, "gadt_viewer.dll"), "old");
+            Directory.CreateDirectory(Path.Combine(_install, "data"));
+            File.WriteAllText(Path.Combine(_install, "data/old.txt"), "old");
         }
 
         public void Dispose()
@@ -36,8 +38,6 @@ namespace GADTUpdate.Tests
         [Fact]
         public void UpdateReplacesInstallAndStartsViewer()
         {
-            Directory.CreateDirectory(Path.Combine(_install, "data"));
-            File.WriteAllText(Path.Combine(_install, "data/old.txt"), "old");
             File.Copy("/bin/sleep", Path.Combine(_dir, "gadt_viewer"));
             using var running = Process.Start(Path.Combine(_dir, "gadt_viewer"), "300");
             var zip = Zip(("gadt_viewer.dll", "new"), ("data/new.txt", "data"), ("gadt_viewer.exe", File.ReadAllBytes(Viewer)));
@@ -96,6 +96,7 @@ namespace GADTUpdate.Tests
 
             Assert.True(updater.WaitForExit(60000));
             Assert.Equal("old", File.ReadAllText(Path.Combine(_install, "gadt_viewer.dll")));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(_install, "data/old.txt")));
             Assert.Contains("ERROR: Exception:", Log());
         }
 
@@ -109,7 +110,7 @@ namespace GADTUpdate.Tests
             Assert.False(updater.WaitForExit(4000));
             Xdotool("key", "Return");
             Assert.True(updater.WaitForExit(5000));
-            Assert.Equal("old", File.ReadAllText(Path.Combine(_install, "gadt_viewer.dll")));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(_install, "data/old.txt")));
         }
 
         private Process Start(params string[] args)
