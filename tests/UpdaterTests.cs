@@ -110,6 +110,7 @@ namespace GADTUpdate.Tests
             Assert.False(updater.WaitForExit(4000));
             Xdotool("key", "Return");
             Assert.True(updater.WaitForExit(5000));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(_install, "gadt_viewer.dll")));
             Assert.Equal("old", File.ReadAllText(Path.Combine(_install, "data/old.txt")));
         }
 
