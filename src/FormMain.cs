@@ -48,7 +48,7 @@ namespace GADTUpdate
             _zipPath = Path.Combine(tempDir, "update_temp.zip");
             _backupDir = Path.Combine(tempDir, $"backup_{DateTime.Now:yyyyMMdd_HHmmss}");
 
-            InitializeAdvancedComponents(args);
+            InitializeVersionAndLog(args);
 
             bool hasPermission = HasWritePermission(_currentDir);
             LogMessage($"Write permission in target folder: {hasPermission}");
@@ -280,7 +280,7 @@ namespace GADTUpdate
                 LogMessage($"Inner Exception: {ex.InnerException.Message}\n{ex.InnerException.StackTrace}", true);
             }
         }
-        private void InitializeAdvancedComponents(string[] args)
+        private void InitializeVersionAndLog(string[] args)
         {
             lblVersion.Text = $"Phiên bản: v{_version}";
             string tempPath = Path.GetTempPath();
