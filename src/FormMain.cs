@@ -283,9 +283,7 @@ namespace GADTUpdate
         private void InitializeVersionAndLog(string[] args)
         {
             lblVersion.Text = $"Phiên bản: v{_version}";
-            string tempPath = Path.GetTempPath();
-            string appFolder = "GADT_Updater";
-            string fullLogDir = Path.Combine(tempPath, appFolder);
+            string fullLogDir = Path.Combine(Path.GetTempPath(), "GADT_Updater");
 
             // tạo thư mục nếu chưa có
             Directory.CreateDirectory(fullLogDir);
